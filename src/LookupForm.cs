@@ -1150,10 +1150,6 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       // The last sense has no following change to trigger its footer, so it is written here.
       if (last_sense != -1)
       {
-        if (pos_by_sense.ContainsKey(last_sense))
-        {
-          WritePOSes(w, pos_by_sense[last_sense]);
-        }
         WriteSenseFooter(w, pos_by_sense, previous_sense);
       }
       
@@ -1542,13 +1538,13 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       if (ormap.Count > 0)
       {
         // already in vocab - remove vocab entry
-        cdict.remove(ormap[0]);
+        cdict.remove(ormap[0], false, false);
       }
       else
       {
         CDictionary.VocabEntry vocabentry=new CDictionary.VocabEntry();
         vocabentry.id=entry_id;
-        cdict.insert(vocabentry);
+        cdict.insert(vocabentry, false, false);
       }
       // refresh
       goWithoutHistory(historyPos);
@@ -1564,13 +1560,13 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       if (ormap.Count > 0)
       {
         // already in vocab - remove vocab entry
-        dict.remove(ormap[0]);
+        dict.remove(ormap[0], false, false);
       }
       else
       {
         JDictionary.VocabEntry vocabentry=new JDictionary.VocabEntry();
         vocabentry.id=entry_id;
-        dict.insert(vocabentry);
+        dict.insert(vocabentry, false, false);
       }
       // refresh
       goWithoutHistory(historyPos);
