@@ -181,6 +181,18 @@ namespace JapaneseTool.Tests
             return Form.Invoke((Func<object>)(() => Home.Field(Form, field)));
         }
 
+        /// <summary>
+        /// Reads a property of one of the window's controls, on the window's thread.
+        /// </summary>
+        public object Read(string control, string property)
+        {
+            return Form.Invoke((Func<object>)delegate
+            {
+                object c = Home.Field(Form, control);
+                return c.GetType().GetProperty(property).GetValue(c, null);
+            });
+        }
+
         public void Do(Action action)
         {
             Form.Invoke(action);
