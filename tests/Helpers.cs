@@ -198,14 +198,6 @@ namespace JapaneseTool.Tests
             Form.Invoke(action);
         }
 
-        /// <summary>
-        /// Starts an action that opens a modal dialog, without waiting for it.
-        /// </summary>
-        public void Post(Action action)
-        {
-            Form.BeginInvoke(action);
-        }
-
         public void Type(string text)
         {
             Do(() => ((TextBox)Home.Field(Form, "lookupTextBox")).Text = text);
@@ -255,9 +247,13 @@ namespace JapaneseTool.Tests
         /// <summary>
         /// Clicks one of the window's own links or buttons, by the name of its handler.
         /// </summary>
-        public void Press(string handler)
+        public void Press(string handler, bool wait = true)
         {
-            Do(() => Form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, null }));
+            Action press = () => Form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, null });
+            if (wait)
+                Do(press);
+            else
+                Form.BeginInvoke(press);
         }
 
         public void Stop()

@@ -27,40 +27,47 @@ namespace JapaneseTool.Stubs
             {
                 using (TcpClient client = listener.AcceptTcpClient())
                 {
-                    NetworkStream stream = client.GetStream();
-                    StreamReader reader = new StreamReader(stream, Encoding.ASCII);
-                    string requestLine = reader.ReadLine() ?? "";
-                    while (!string.IsNullOrEmpty(reader.ReadLine()))
+                    try
                     {
-                    }
-                    string[] parts = requestLine.Split(' ');
-                    string url = parts.Length > 1 ? parts[1] : "";
-                    string path = url.Split('?')[0];
-                    string query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
-                    string status = "404 Not Found", body = "not found";
-                    if (parts[0] == "GET" && path.EndsWith("/japanesetool/latestversion.php"))
-                    {
-                        status = "200 OK";
-                        body = latestVersion;
-                    }
-                    else if (parts[0] == "GET" && path.EndsWith("/japanesetool/sync.php"))
-                    {
-                        StringBuilder line = new StringBuilder();
-                        foreach (string pair in query.Split('&'))
+                        NetworkStream stream = client.GetStream();
+                        StreamReader reader = new StreamReader(stream, Encoding.ASCII);
+                        string requestLine = reader.ReadLine() ?? "";
+                        while (!string.IsNullOrEmpty(reader.ReadLine()))
                         {
-                            string[] kv = pair.Split(new char[] { '=' }, 2);
-                            line.Append(line.Length > 0 ? "\t" : "").Append(kv[0]).Append('=')
-                                .Append(kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "");
                         }
-                        File.AppendAllText(uploadsFile, line.Append('\n').ToString(), Encoding.UTF8);
-                        status = "200 OK";
-                        body = "OK";
+                        string[] parts = requestLine.Split(' ');
+                        string url = parts.Length > 1 ? parts[1] : "";
+                        string path = url.Split('?')[0];
+                        string query = url.Contains("?") ? url.Substring(url.IndexOf('?') + 1) : "";
+                        string status = "404 Not Found", body = "not found";
+                        if (parts[0] == "GET" && path.EndsWith("/japanesetool/latestversion.php"))
+                        {
+                            status = "200 OK";
+                            body = latestVersion;
+                        }
+                        else if (parts[0] == "GET" && path.EndsWith("/japanesetool/sync.php"))
+                        {
+                            StringBuilder line = new StringBuilder();
+                            foreach (string pair in query.Split('&'))
+                            {
+                                string[] kv = pair.Split(new char[] { '=' }, 2);
+                                line.Append(line.Length > 0 ? "\t" : "").Append(kv[0]).Append('=')
+                                    .Append(kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "");
+                            }
+                            File.AppendAllText(uploadsFile, line.Append('\n').ToString(), Encoding.UTF8);
+                            status = "200 OK";
+                            body = "OK";
+                        }
+                        byte[] content = Encoding.UTF8.GetBytes(body);
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: "
+                            + content.Length + "\r\nConnection: close\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        stream.Write(content, 0, content.Length);
                     }
-                    byte[] content = Encoding.UTF8.GetBytes(body);
-                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 " + status + "\r\nContent-Type: text/plain\r\nContent-Length: "
-                        + content.Length + "\r\nConnection: close\r\n\r\n");
-                    stream.Write(head, 0, head.Length);
-                    stream.Write(content, 0, content.Length);
+                    catch (IOException)
+                    {
+                        // The client went away before the answer was written.
+                    }
                 }
             }
         }
