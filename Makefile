@@ -3,6 +3,9 @@ B = build
 MCS = mcs -nologo -sdk:4.5
 APP_REFS = -r:System.Windows.Forms.dll -r:System.Drawing.dll -r:System.Xml.dll -r:$(B)/System.Data.OleDb.dll
 RUN_ENV = MONO_IOMAP=all MONO_BROWSER_ENGINE=webkit
+# Japanese text on the X clipboard needs a UTF-8 locale.
+LANG ?= C.UTF-8
+export LANG
 LATEST_VERSION ?= 01030000
 UPDATE_PORT ?= 8931
 UPLOADS ?= $(CURDIR)/$(B)/uploads.txt
