@@ -54,7 +54,7 @@ namespace JapaneseTool.Stubs
                                 line.Append(line.Length > 0 ? "\t" : "").Append(kv[0]).Append('=')
                                     .Append(kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "");
                             }
-                            File.AppendAllText(uploadsFile, line.Append('\n').ToString(), Encoding.UTF8);
+                            File.AppendAllText(uploadsFile, line.Append('\n').ToString(), new UTF8Encoding(false));
                             status = "200 OK";
                             body = "OK";
                         }
