@@ -11,6 +11,8 @@ namespace JapaneseTool
     {
         private static readonly char[] separators = { ' ', '\t', '\r', '\n', ',', ';', '.', '(', ')', '"', '!', '?', ':' };
 
+        private static readonly Dictionary<String, bool> skipWords = CreateSkipWords();
+
         private Dictionary<string, List<int>> index = new Dictionary<string, List<int>>();
         private bool ready = false;
 
@@ -61,7 +63,6 @@ namespace JapaneseTool
         /// </summary>
         public List<int> lookup(string sentence)
         {
-            Dictionary<String, bool> skipWords = CreateSkipWords();
             List<int> result = null;
             foreach (string word in Words(sentence))
             {

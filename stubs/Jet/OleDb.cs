@@ -6,7 +6,6 @@
 // their names; SELECT TOP n is understood; integers come back as Int32 (Jet's Long Integer).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -25,8 +24,6 @@ namespace System.Data.OleDb
 
         public void Open()
         {
-            if (!File.Exists(path))
-                throw new OleDbException("Could not find file '" + path + "'.");
             SqliteConnectionStringBuilder b = new SqliteConnectionStringBuilder();
             b.DataSource = path;
             b.FailIfMissing = true;
@@ -50,11 +47,6 @@ namespace System.Data.OleDb
         {
             return new OleDbCommand(this);
         }
-    }
-
-    public class OleDbException : Exception
-    {
-        public OleDbException(string message) : base(message) { }
     }
 
     public class OleDbParameterCollection
