@@ -66,7 +66,7 @@ namespace JapaneseTool.Tests
         }
 
         /// <summary>
-        /// The open form of type T (or whose type is named T's name), once it is shown.
+        /// The open form whose type has the given name, once it is shown.
         /// </summary>
         public static Form WaitForForm(string typeName)
         {
@@ -101,6 +101,14 @@ namespace JapaneseTool.Tests
         public static void On(Form f, Action action)
         {
             f.Invoke(action);
+        }
+
+        /// <summary>
+        /// Clicks a button of form f, on the form's thread.
+        /// </summary>
+        public static void Press(Form f, string button)
+        {
+            On(f, () => ((Button)Find(f, button)).PerformClick());
         }
 
         public static Control Find(Form f, string name)

@@ -47,11 +47,6 @@ namespace JapaneseTool.Tests
             return form;
         }
 
-        void Press(Form form, string button)
-        {
-            Home.On(form, () => ((Button)Home.Find(form, button)).PerformClick());
-        }
-
         [Test]
         public void StartShowsTheWelcomePageWithBothDictionariesLoaded()
         {
@@ -222,14 +217,14 @@ namespace JapaneseTool.Tests
         {
             string page = app.Lookup("日本");
             Follow(page, "AddTextToSense('5','info')");
-            Press(Dialog<AddTextForm>("textBox", "said of the country"), "okButton");
+            Home.Press(Dialog<AddTextForm>("textBox", "said of the country"), "okButton");
             Follow(page, "AddTextToSense('5','ex')");
-            Press(Dialog<AddTextForm>("textBox", "日本に帰る。"), "okButton");
+            Home.Press(Dialog<AddTextForm>("textBox", "日本に帰る。"), "okButton");
             Follow(page, "AddXRefToSense('5')");
             AddXrefForm xref = Dialog<AddXrefForm>("wordBox", "おちゃ");
-            Press(xref, "findButton");
+            Home.Press(xref, "findButton");
             Home.On(xref, () => ((ListBox)Home.Find(xref, "senseList")).SelectedIndex = ((ListBox)Home.Find(xref, "senseList")).FindStringExact("tea"));
-            Press(xref, "okButton");
+            Home.Press(xref, "okButton");
 
             app.Follow("javascript:window.external.Lookup('ByEntryID','5')");
             page = app.Page;
@@ -244,13 +239,13 @@ namespace JapaneseTool.Tests
         public void ChineseMeaningsAndWordsAdded()
         {
             Follow(app.Lookup("茶", "Chinese"), "CAddTextToWord('3')");
-            Press(Dialog<AddTextForm>("textBox", "green tea"), "okButton");
+            Home.Press(Dialog<AddTextForm>("textBox", "green tea"), "okButton");
             app.Type("");
             StringAssert.Contains("green tea", app.Lookup("茶", "Chinese"));
 
             app.Lookup("狗", "Chinese");
             app.Click("Add 狗 to dictionary");
-            Press(Dialog<AddTextForm>("textBox", "gou3"), "okButton");
+            Home.Press(Dialog<AddTextForm>("textBox", "gou3"), "okButton");
             app.Type("");
             StringAssert.Contains("gou3", app.Lookup("狗", "Chinese"));
             app.Choose("Japanese", "Normal");
@@ -267,7 +262,7 @@ namespace JapaneseTool.Tests
         public void EditEntrySavesPartsOfSpeech()
         {
             app.Follow("javascript:window.external.EditByEntryID('2')");
-            Press(Dialog<EntryEditForm>("posBox2", "Godan verb with `mu' ending\nintransitive verb"), "saveButton");
+            Home.Press(Dialog<EntryEditForm>("posBox2", "Godan verb with `mu' ending\nintransitive verb"), "saveButton");
             app.Follow("javascript:window.external.Lookup('ByEntryID','2')");
             StringAssert.Contains("intransitive verb", app.Page);
             Assert.IsFalse(Regex.IsMatch(app.Page, "(?<!in)transitive verb"));

@@ -33,11 +33,6 @@ namespace JapaneseTool.Tests
             c.GetType().GetProperty("Checked").SetValue(c, value, null);
         }
 
-        static void Press(Form form, string button)
-        {
-            ((Button)Home.Find(form, button)).PerformClick();
-        }
-
         static string MessageBoxText()
         {
             Form box = Home.WaitForForm("MessageBoxForm");
@@ -50,11 +45,11 @@ namespace JapaneseTool.Tests
         public void PreferenceChoicesAreStored()
         {
             Home.Reset();
-            Assert.IsTrue(Ask(f => { Set(f, "agreeBox", false); Press(f, "checkOnceButton"); }));
+            Assert.IsTrue(Ask(f => { Set(f, "agreeBox", false); Home.Press(f, "checkOnceButton"); }));
             Assert.AreEqual(0, Home.Preference("checkForUpdates"));
             Assert.AreEqual(1, Home.Preference("uploadContributions"));
-            Assert.IsFalse(Ask(f => { Set(f, "agreeBox", false); Press(f, "skipOnceButton"); }));
-            Assert.IsFalse(Ask(f => { Set(f, "agreeBox", false); Set(f, "autocheckOffBox", true); Set(f, "uploadOffBox", true); Press(f, "okButton"); }));
+            Assert.IsFalse(Ask(f => { Set(f, "agreeBox", false); Home.Press(f, "skipOnceButton"); }));
+            Assert.IsFalse(Ask(f => { Set(f, "agreeBox", false); Set(f, "autocheckOffBox", true); Set(f, "uploadOffBox", true); Home.Press(f, "okButton"); }));
             Assert.AreEqual(-1, Home.Preference("checkForUpdates"));
             Assert.AreEqual(0, Home.Preference("uploadContributions"));
             Assert.IsFalse(UserPreferences.ShouldAutocheck(), "asked no more");
@@ -69,7 +64,7 @@ namespace JapaneseTool.Tests
                 App app = App.Start(false);
                 NetPreferencesForm form = Home.WaitForForm<NetPreferencesForm>();
                 string agreement = null;
-                Home.On(form, delegate { agreement = Home.Find(form, "textBox1").Text; Press(form, "okButton"); });
+                Home.On(form, delegate { agreement = Home.Find(form, "textBox1").Text; Home.Press(form, "okButton"); });
                 StringAssert.Contains("anonymous id", agreement);
                 Home.WaitForForm<UpdateAvailableForm>();
                 Assert.AreEqual(1, Home.Preference("checkForUpdates"));
@@ -115,16 +110,16 @@ namespace JapaneseTool.Tests
 
                 app.Follow("javascript:window.external.AddTextToSense('5','info')");
                 AddTextForm form = Home.WaitForForm<AddTextForm>();
-                Home.On(form, delegate { Home.Find(form, "textBox").Text = "sent by the link"; Press(form, "okButton"); });
+                Home.On(form, delegate { Home.Find(form, "textBox").Text = "sent by the link"; Home.Press(form, "okButton"); });
                 app.Do(() => ((JDictionary)Home.Field(app.Form, "dict")).AddNote(5, "kept here", false));
                 app.Follow("javascript:window.external.AddXRefToSense('5')");
                 AddXrefForm xref = Home.WaitForForm<AddXrefForm>();
                 Home.On(xref, delegate
                 {
                     Home.Find(xref, "wordBox").Text = "みず";
-                    Press(xref, "findButton");
+                    Home.Press(xref, "findButton");
                     ((ListBox)Home.Find(xref, "senseList")).SelectedIndex = 0;
-                    Press(xref, "okButton");
+                    Home.Press(xref, "okButton");
                 });
 
                 app.Press("linkCheckUpdates_LinkClicked", false);

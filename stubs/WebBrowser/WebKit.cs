@@ -132,6 +132,7 @@ namespace Mono.WebKit
         private string html = "";
         private List<Piece> pieces = new List<Piece>();
         private Font[] fonts = new Font[4];
+        private Dictionary<Font, float> spaceWidths = new Dictionary<Font, float>();
 
         public PageView(Control host)
         {
@@ -219,8 +220,12 @@ namespace Mono.WebKit
                     }
                     SizeF size = g.MeasureString(p.text, p.font, PointF.Empty, StringFormat.GenericTypographic);
                     if (p.text == " ")
-                        size.Width = g.MeasureString("a a", p.font, PointF.Empty, StringFormat.GenericTypographic).Width
-                            - g.MeasureString("aa", p.font, PointF.Empty, StringFormat.GenericTypographic).Width;
+                    {
+                        if (!spaceWidths.ContainsKey(p.font))
+                            spaceWidths[p.font] = g.MeasureString("a a", p.font, PointF.Empty, StringFormat.GenericTypographic).Width
+                                - g.MeasureString("aa", p.font, PointF.Empty, StringFormat.GenericTypographic).Width;
+                        size.Width = spaceWidths[p.font];
+                    }
                     if (x + size.Width > width && x > 4)
                     {
                         x = 4;
