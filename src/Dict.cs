@@ -681,6 +681,7 @@ namespace JapaneseTool
 					// fresh copy.
 					File.Move(s1 + dbname, s1 + "_backup_" + dbname);
 					File.Copy(dbname, s1 + dbname);
+					File.SetAttributes(s1 + dbname, FileAttributes.Normal);
 
 					OleDbConnection backupConn = null;
 					OleDbConnection newConn = null;

@@ -148,10 +148,12 @@ namespace JapaneseTool
 		/// <summary>
 		/// Breadth-first walk over spellings reachable by the edits below. Every string at distance
 		/// d reaches the sink before any string at distance d+1. The sink returns true to stop the
-		/// walk. The three sets are instance fields, so they carry over from one call to the next.
+		/// walk. The three sets are instance fields, emptied at the start of each call.
 		/// </summary>
 		public void Iterate(string rootString, SoundsLikeSink sink)
 		{
+			alreadyProcessedEdits.Clear();
+			nextLevelOfEdits.Clear();
 			nextLevelOfEdits.Add(rootString, true);
 			int editDistance = 0;
 			while (nextLevelOfEdits.Count > 0)

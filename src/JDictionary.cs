@@ -60,8 +60,8 @@ namespace JapaneseTool
                 " INNER JOIN sense_partofspeech ON entry_sense.sense_id = sense_partofspeech.sense_id" +
                 " WHERE entry_writing.keb=@kanji AND sense_partofspeech.pos=@pos");
 
-            // Has no DISTINCT, unlike the reading query below. Repeated entry ids here reach
-            // Dictionary.Add in LookupEntryIDsByKanjiOrReading.
+            // Has no DISTINCT, unlike the reading query below. LookupEntryIDsByKanjiOrReading
+            // stores repeated entry ids once.
             select_entryid_by_writing_cmd = CreateCmd("SELECT entry_id FROM entry_writing WHERE keb=@kanji");
             select_entryid_by_reading_cmd = CreateCmd("SELECT DISTINCT entry_id FROM entry_reading WHERE reb=@reading");
 
@@ -600,9 +600,8 @@ namespace JapaneseTool
             // Builds every dictionary form the input could be conjugated from. Forms without a
             // known part of speech are skipped because PosMap has no label for them.
             ReverseConjugator.FormSet forms = new ReverseConjugator.FormSet(kanjiOrReading);
-            // Results accumulate in conjugated_entry_id_set across all forms. The callee uses Add,
-            // so an entry reached by two forms, or by both spelling and reading, throws unless the
-            // caller handles it.
+            // Results accumulate in conjugated_entry_id_set across all forms. An entry reached by
+            // two forms, or by both spelling and reading, is stored once.
             ReverseConjugator.conjugate(forms);
 
             foreach (ReverseConjugator.Form f in forms.GetResults())
@@ -675,8 +674,8 @@ namespace JapaneseTool
         }
 
         /// <summary>
-        /// Runs the spelling query and then the reading query into one set. Both use Add, which
-        /// throws on a key already present, including one from an earlier call with the same set.
+        /// Runs the spelling query and then the reading query into one set. Both use the indexer,
+        /// so a key already present, including one from an earlier call with the same set, stays once.
         /// </summary>
         public void LookupEntryIDsByKanjiOrReadingWithPOSRestriction(Dictionary<int, int> entry_id_set, string s, string pos)
         {
@@ -695,7 +694,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();
@@ -706,7 +705,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();
@@ -800,8 +799,8 @@ namespace JapaneseTool
      }
 
         /// <summary>
-        /// Unrestricted lookup by spelling and then by reading. Both use Add, so an id already in
-        /// the set throws.
+        /// Unrestricted lookup by spelling and then by reading. Both use the indexer, so an id
+        /// already in the set stays once.
         /// </summary>
         public void LookupEntryIDsByKanjiOrReading(Dictionary<int, int> entry_id_set, string s)
         {
@@ -816,7 +815,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();
@@ -827,7 +826,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();
@@ -850,7 +849,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();
@@ -861,7 +860,7 @@ namespace JapaneseTool
                 while (reader.Read())
                 {
                     int entry_id = reader.GetInt32(0);
-                    entry_id_set.Add(entry_id, entry_id);
+                    entry_id_set[entry_id] = entry_id;
 
                 }
                 reader.Close();

@@ -174,12 +174,12 @@ namespace JapaneseTool
           {
             this.Invoke(new InitCompleteCallback(StartForm));
 
-            webBrowser1.ObjectForScripting = this;
+            this.Invoke(new InitCompleteCallback(delegate() { webBrowser1.ObjectForScripting = this; }));
             dict = JDictionary.Load();
             cdict = CDictionary.Load();
             // englishToChinese is created only with a Chinese dictionary and stays null otherwise.
             if (cdict == null)
-              lookupLanguage.Enabled=false;
+              this.Invoke(new InitCompleteCallback(delegate() { lookupLanguage.Enabled=false; }));
             else
               englishToChinese = new EnglishToChineseLookup(cdict);
             this.Invoke(new InitCompleteCallback(EnableForm));
@@ -203,9 +203,10 @@ namespace JapaneseTool
     {
       WebRequest req=WebRequest.Create("http://updates.example/japanesetool/latestversion.php?userid="+UserPreferences.GetUserID());
       req.Timeout=10*1000; // 10 seconds timeout
+      WebResponse response=null;
       try
       {
-        WebResponse response=req.GetResponse();
+        response=req.GetResponse();
         System.IO.Stream responsestream=response.GetResponseStream();
         System.IO.StreamReader reader=new System.IO.StreamReader(responsestream);
         char[] buffer=new char[8];
@@ -223,12 +224,15 @@ namespace JapaneseTool
         {
           MessageBox.Show("No updates are available at this time");
         }
-        
-        response.Close();
       }
-      catch (WebException we)
+      catch (Exception we)
       {
         MessageBox.Show("Could not check for new versions at this time: "+we.Message);
+      }
+      finally
+      {
+        if (response != null)
+          response.Close();
       }
     }
 
@@ -617,6 +621,7 @@ namespace JapaneseTool
       if (!englishToChinese.isReady())
       {
         w.WriteString("Still loading... Please try again in a few minutes");
+        return;
       }
       List<int> entry_ids = englishToChinese.lookup(sentence);
       foreach (int entry_id in entry_ids)
@@ -682,6 +687,8 @@ namespace JapaneseTool
           List<String> swap2=glosstexts_for_next_pass;
           glosstexts_for_next_pass=glosstexts;
           glosstexts=swap2;
+          glossids_for_next_pass.Clear();
+          glosstexts_for_next_pass.Clear();
         }
       }
       for (int i=0; i<glossids.Count; i++)

@@ -44,7 +44,7 @@ namespace JapaneseTool {
 			var ctable = new ConjugationTable();
 			ctable.addRule(POS.UNSPECIFIED, "な", "", POS.NANOMINAL);
 			
-			ctable.addRule(POS.UNSPECIFIED, "かろお", "い", POS.IADJ);
+			ctable.addRule(POS.UNSPECIFIED, "かろう", "い", POS.IADJ);
 			ctable.addRule(POS.UNSPECIFIED, "ければ", "い", POS.IADJ);
 			ctable.addRule(POS.UNSPECIFIED, "かったら", "い", POS.IADJ);
 			ctable.addRule(POS.UNSPECIFIED, "かった", "い", POS.IADJ);
@@ -70,9 +70,9 @@ namespace JapaneseTool {
 			ctable.addRule(POS.UNSPECIFIED, new string[] {"て", "た", "たら", "たり", "れば", "よう", "ろ", "ず", ""}, "る", POS.RUVERB);
 			ctable.addRule(POS.UNSPECIFIED, new string[] {"いて", "いた", "いたら", "いたり", "けば", "こう", "け", "かず", "き"}, "く", POS.UKVERB);
 			ctable.addRule(POS.UNSPECIFIED, new string[] {"いで", "いだ", "いだら", "いだり", "げば", "ごう", "げ", "がず", "ぎ"}, "ぐ", POS.UGVERB);
-			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んた", "んたら", "んたり", "べば", "ぼう", "べ", "ばず", "び"}, "ぶ", POS.UBVERB);
-			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んた", "んたら", "んたり", "めば", "もう", "め", "まず", "み"}, "む", POS.UMVERB);
-			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んた", "んたら", "んたり", "ねば", "のう", "ね", "なず", "に"}, "ぬ", POS.UNVERB);
+			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んだ", "んだら", "んだり", "べば", "ぼう", "べ", "ばず", "び"}, "ぶ", POS.UBVERB);
+			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んだ", "んだら", "んだり", "めば", "もう", "め", "まず", "み"}, "む", POS.UMVERB);
+			ctable.addRule(POS.UNSPECIFIED, new string[] {  "んで", "んだ", "んだら", "んだり", "ねば", "のう", "ね", "なず", "に"}, "ぬ", POS.UNVERB);
 			ctable.addRule(POS.UNSPECIFIED, new string[] {  "して", "した", "したら", "したり", "せば", "そう", "せ", "さず", "し"}, "す", POS.USVERB);
 			ctable.addRule(POS.UNSPECIFIED, new string[] {  "って", "った", "ったら", "ったり", "れば", "ろう", "れ", "らず", "り"}, "る", POS.URVERB);
 			ctable.addRule(POS.UNSPECIFIED, new string[] {  "って", "った", "ったら", "ったり", "てば", "とう", "て", "たず", "ち"}, "つ", POS.UTVERB);
@@ -339,12 +339,12 @@ namespace JapaneseTool {
 					rules = rules.subset(s[i]);
 					// if there are not, break
 					if(rules == null) {
-						// No longer suffix can match. Rules with a suffix as long as the whole
-						// input are never applied, because the loop ends before reaching that
-						// depth.
+						// No longer suffix can match.
 						return;
 					}
 				}
+				// Rules whose suffix is the whole input.
+				rules.apply(s, sink);
 			}
 		}
 	}

@@ -34,7 +34,7 @@ namespace JapaneseTool {
 		
 		public static bool ShouldUploadWhenChecking() {
 			int defaultAnswer = (int)0;
-			int ans = (int)Registry.GetValue(key, uploadContributionsName, defaultAnswer);
+			int ans = (int)(Registry.GetValue(key, uploadContributionsName, defaultAnswer) ?? defaultAnswer);
 			return (ans!=0);
 		}
 		

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.OleDb;
 using System.IO;
 using System.Linq;
 using NUnit.Framework;
@@ -48,6 +49,13 @@ namespace JapaneseTool.Tests
             // かえります is only the Godan verb 帰る: the Ichidan 変える would be かえます.
             CollectionAssert.AreEqual(new[] { 7 }, Ids(s => dict.LookupEntryIDsByConjugatedKanjiOrReading("かえります", s)));
             CollectionAssert.AreEqual(new[] { 1 }, Ids(s => dict.LookupNameIDsByKanjiOrReading(s, "たなか")));
+            // A writing in kana that is also the reading of its entry.
+            string file = Path.GetTempFileName();
+            File.Copy("JapaneseDictionary.mdb", file, true);
+            Home.Scalar(file, "INSERT INTO entry_writing VALUES (@entry_id, @writing_id, @keb)", 7, 9, "かえる");
+            JDictionary kana = new JDictionary(new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=\"" + file + "\""));
+            CollectionAssert.AreEqual(new[] { 7 }, Ids(s => kana.LookupEntryIDsByConjugatedKanjiOrReading("かえります", s)));
+            CollectionAssert.AreEqual(new[] { 7, 8 }, Ids(s => kana.LookupEntryIDsByKanjiOrReading(s, "かえる")));
         }
 
         [Test]
@@ -122,7 +130,9 @@ namespace JapaneseTool.Tests
                 CollectionAssert.AreEqual(before, File.ReadAllBytes(user), "equal versions leave the user copy as it was");
 
                 Home.Scalar("JapaneseDictionary.mdb", "UPDATE database_version SET version=@version", 2);
+                File.SetAttributes("JapaneseDictionary.mdb", FileAttributes.ReadOnly);
                 JDictionary upgraded = JDictionary.Load();
+                Assert.AreEqual(0, (int)(File.GetAttributes(user) & FileAttributes.ReadOnly), "the user copy can be written");
                 Assert.AreEqual(2, Home.Scalar(user, "SELECT version FROM database_version"));
                 Assert.AreEqual(1, upgraded.readAllByID<JDictionary.VocabEntry>(6).Count);
                 Assert.AreEqual("kept note", upgraded.readAllByID<JDictionary.SenseInfo>(6)[0].info);

@@ -73,6 +73,7 @@ namespace JapaneseTool.Tests
             page = app.Lookup("食べました");
             StringAssert.Contains("to eat", page);
             StringAssert.Contains("see also:", page);
+            StringAssert.Contains("to drink", app.Lookup("飲んだ"));
 
             StringAssert.Contains("Tanaka surname", app.Lookup("田中"));
         }
@@ -104,6 +105,7 @@ namespace JapaneseTool.Tests
             page = app.Lookup("the water");
             StringAssert.Contains("Lookup('ByGlossID','4')", page);
             StringAssert.DoesNotContain("Lookup('ByGlossID','3')", page);
+            StringAssert.DoesNotContain("Lookup('ByGlossID'", app.Lookup("water tea ceremony"));
         }
 
         [Test]

@@ -21,6 +21,8 @@ namespace JapaneseTool.Tests
             CollectionAssert.Contains(Deconjugate("飲みました"), new ReverseConjugator.Form(ReverseConjugator.POS.UMVERB, "飲む"));
             CollectionAssert.Contains(Deconjugate("飲まない"), new ReverseConjugator.Form(ReverseConjugator.POS.UMVERB, "飲む"));
             CollectionAssert.Contains(Deconjugate("冷たかった"), new ReverseConjugator.Form(ReverseConjugator.POS.IADJ, "冷たい"));
+            // The whole input is the suffix of the rule.
+            CollectionAssert.Contains(Deconjugate("した"), new ReverseConjugator.Form(ReverseConjugator.POS.UNSPECIFIED, "する"));
             // The part of speech comes with the form: 食べました is no Godan verb.
             CollectionAssert.DoesNotContain(Deconjugate("食べました"), new ReverseConjugator.Form(ReverseConjugator.POS.URVERB, "食べる"));
         }
@@ -35,7 +37,9 @@ namespace JapaneseTool.Tests
         public void SoundsLikeYieldsAlikeSpellingsNearestFirst()
         {
             List<KeyValuePair<string, int>> seen = new List<KeyValuePair<string, int>>();
-            new SoundsLike().Iterate("かいる", delegate(string s, int distance)
+            SoundsLike soundsLike = new SoundsLike();
+            soundsLike.Iterate("かいる", (s, distance) => true);
+            soundsLike.Iterate("かいる", delegate(string s, int distance)
             {
                 seen.Add(new KeyValuePair<string, int>(s, distance));
                 return distance > 2;

@@ -88,6 +88,11 @@ namespace JapaneseTool.Tests
                 Assert.AreEqual(1, Application.OpenForms.Count, "nothing said at start");
                 app.Press("linkCheckUpdates_LinkClicked", false);
                 Assert.AreEqual("No updates are available at this time", MessageBoxText());
+                using (new Server("nothex"))
+                {
+                    app.Press("linkCheckUpdates_LinkClicked", false);
+                    StringAssert.StartsWith("Could not check for new versions at this time: ", MessageBoxText());
+                }
                 Server.UseAsProxy(server.Port + 100);
                 app.Press("linkCheckUpdates_LinkClicked", false);
                 StringAssert.StartsWith("Could not check for new versions at this time: ", MessageBoxText());
