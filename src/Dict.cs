@@ -106,7 +106,7 @@ namespace JapaneseTool
 						rootRowField = fieldInfo;
 
 						TypeHelper rootRowHelper = new TypeHelper(rootRowField.FieldType, parent);
-						rootRowKeyColumn = rootRowHelper.getFieldForColumName(keyColumnName);
+						rootRowKeyColumn = rootRowHelper.getFieldForColumnName(keyColumnName);
 					}
 					else if (fieldInfo.FieldType.FullName.StartsWith("System.Collections.Generic.List"))
 					{
@@ -195,7 +195,7 @@ namespace JapaneseTool
 			private OleDbCommand readChangeLogHistoryCmd;
 			private OleDbCommand markChangeLogHistorySyncedCmd;
 
-			public FieldInfo getFieldForColumName(string s)
+			public FieldInfo getFieldForColumnName(string s)
 			{
 				return columnFields[columnNames.IndexOf(s)];
 			}
@@ -630,51 +630,48 @@ namespace JapaneseTool
 			}
 			else
 			{
-				OleDbConnection originalConn = null;
-				OleDbConnection currentConn = null;
-				OleDbCommand currentCmd;
-				OleDbCommand originalCmd;
-				int dbversion;
-				int currentVersion;
+				OleDbConnection shippedConn = null;
+				OleDbConnection userConn = null;
+				OleDbCommand shippedCmd;
+				OleDbCommand userCmd;
+				int userVersion;
+				int shippedVersion;
 
 				try
 				{
-					originalConn = connect(dbname);
-					originalConn.Open();
-					currentConn = connect(s1 + dbname);
-					currentConn.Open();
-					currentCmd = originalConn.CreateCommand();
-					originalCmd = currentConn.CreateCommand();
-					// The first command is created on the shipped database's connection and the
-					// second on the user copy's, so currentVersion below is read from the shipped
-					// file and dbversion from the user copy.
-					originalCmd.CommandText = currentCmd.CommandText = @"SELECT version FROM database_version";
+					shippedConn = connect(dbname);
+					shippedConn.Open();
+					userConn = connect(s1 + dbname);
+					userConn.Open();
+					shippedCmd = shippedConn.CreateCommand();
+					userCmd = userConn.CreateCommand();
+					userCmd.CommandText = shippedCmd.CommandText = @"SELECT version FROM database_version";
 					try {
 						// A user copy with no readable database_version table counts as version 0,
 						// so any shipped version above 0 triggers an upgrade.
-						dbversion = (int)originalCmd.ExecuteScalar();
+						userVersion = (int)userCmd.ExecuteScalar();
 					}
 					catch (Exception)
 					{
-						dbversion = 0;
+						userVersion = 0;
 					}
-					currentVersion = (int)currentCmd.ExecuteScalar();
+					shippedVersion = (int)shippedCmd.ExecuteScalar();
 				}
 				finally
 				{
-					if (originalConn != null)
+					if (shippedConn != null)
 					{
-						originalConn.Close();
+						shippedConn.Close();
 					}
-					if (currentConn != null)
+					if (userConn != null)
 					{
-						currentConn.Close();
+						userConn.Close();
 					}
 				}
 
 				// Only a newer shipped database replaces the user copy; equal or older versions
 				// leave the user's file untouched.
-				if (currentVersion > dbversion)
+				if (shippedVersion > userVersion)
 				{
 					// The user copy is moved aside before the shipped file is copied in, so the
 					// upgrade callback can read old data from the backup while writing into the
@@ -689,7 +686,7 @@ namespace JapaneseTool
 					{
 						backupConn = connect(s1 + "_backup_" + dbname);
 						newConn = connect(s1 + dbname);
-						upgrade(newConn, currentVersion, backupConn, dbversion);
+						upgrade(newConn, shippedVersion, backupConn, userVersion);
 						// The backup connection must be closed before File.Delete, because Jet
 						// keeps the file open while a connection is open.
 						backupConn.Close();
@@ -823,8 +820,7 @@ namespace JapaneseTool
 			if (!typeHelpers.ContainsKey(rowType)) {
 				typeHelpers.Add(rowType, new TypeHelper(rowType, this));
 			}
-			TypeHelper helper = typeHelpers[rowType];
-			return helper;
+			return typeHelpers[rowType];
 		}
 
 		public void Commit(Reconciliation r)
