@@ -245,16 +245,13 @@ namespace JapaneseTool
             public string pronunciation;
         }
 
-        /// <summary>
-        /// The field named reading holds the keb (spelling) column.
-        /// </summary>
         [AttributeTable("entry_writing", "entry_id")]
         public class EntryWriting : DBRow
         {
             [AttributeColumn("writing_id")]
             public int? writingID;
             [AttributeColumn("keb")]
-            public string reading;
+            public string writing;
         }
 
         [AttributeTable("entry_reading", "entry_id")]
@@ -270,14 +267,14 @@ namespace JapaneseTool
         public class EntryLanguage : SingleColumnDBRow
         {
             [AttributeColumn("lang")]
-            public string notes;
+            public string lang;
         }
 
         [AttributeTable("entry_etymology", "entry_id")]
         public class EntryEtymology : SingleColumnDBRow
         {
             [AttributeColumn("etymology")]
-            public string notes;
+            public string etymology;
         }
 
         /// <summary>
@@ -306,16 +303,15 @@ namespace JapaneseTool
         }
 
         /// <summary>
-        /// writingID maps to kanji_id here, not to a writing id. It is the key that
-        /// name_entry_kanji_kanji joins on.
+        /// kanjiID is the key that name_entry_kanji_kanji joins on.
         /// </summary>
         [AttributeTable("name_entry_kanji", "entry_id")]
         public class NameEntryWriting : DBRow
         {
             [AttributeColumn("kanji_id")]
-            public int? writingID;
+            public int? kanjiID;
             [AttributeColumn("keb")]
-            public string reading;
+            public string writing;
         }
 
         [AttributeTable("name_entry_reading", "entry_id")]
@@ -606,9 +602,8 @@ namespace JapaneseTool
 
             foreach (ReverseConjugator.Form f in forms.GetResults())
             {
-                string s = f.s;
                 if (f.pos != ReverseConjugator.POS.UNSPECIFIED)
-                    LookupEntryIDsByKanjiOrReadingWithPOSRestriction(conjugated_entry_id_set, s, PosMap(f.pos));
+                    LookupEntryIDsByKanjiOrReadingWithPOSRestriction(conjugated_entry_id_set, f.s, PosMap(f.pos));
             }
         }
 
@@ -631,8 +626,7 @@ namespace JapaneseTool
             // speech, so later forms are never queried.
             foreach (ReverseConjugator.Form f in forms.GetResults())
             {
-                string s = f.s;
-                if (f.pos != ReverseConjugator.POS.UNSPECIFIED && ExistsByKanjiOrReadingWithPOSRestriction(s, PosMap(f.pos)))
+                if (f.pos != ReverseConjugator.POS.UNSPECIFIED && ExistsByKanjiOrReadingWithPOSRestriction(f.s, PosMap(f.pos)))
                 {
                     return true;
                 }
@@ -771,9 +765,8 @@ namespace JapaneseTool
 
             foreach (ReverseConjugator.Form f in forms.GetResults())
             {
-                string s = f.s;
                 if (f.pos != ReverseConjugator.POS.UNSPECIFIED)
-                    LookupWritingIDsByKanjiWithPOSRestriction(conjugated_writing_id_set, s, PosMap(f.pos));
+                    LookupWritingIDsByKanjiWithPOSRestriction(conjugated_writing_id_set, f.s, PosMap(f.pos));
             }
         }
 

@@ -752,10 +752,10 @@ namespace JapaneseTool
     private void lookupJapaneseToEnglish_Normal(XmlWriter w, string sentence, bool lookupKanji)
     {
       string kanjiOrReading=sentence;
-      // This set receives name ids, which are shown after the entries as name definitions.
+      // Name ids are shown after the entries as name definitions.
       // Dictionaries here serve as sets; only keys are used.
-      Dictionary<int, int> setOfEntryIDs=new Dictionary<int, int>();
-      dict.LookupNameIDsByKanjiOrReading(setOfEntryIDs, kanjiOrReading);
+      Dictionary<int, int> setOfNameIDs=new Dictionary<int, int>();
+      dict.LookupNameIDsByKanjiOrReading(setOfNameIDs, kanjiOrReading);
       Dictionary<int, int> normalSetOfEntryIDs=new Dictionary<int, int>();
       dict.LookupEntryIDsByKanjiOrReading(normalSetOfEntryIDs, kanjiOrReading);
       Dictionary<int, int> conjugatedSetOfEntryIDs=new Dictionary<int, int>();
@@ -784,7 +784,7 @@ namespace JapaneseTool
             CreateGlossIndex(w, entry_id, lookupKanji);
         }
       }
-      foreach (int id in setOfEntryIDs.Keys)
+      foreach (int id in setOfNameIDs.Keys)
       {
         CreateDetailedNameDefinition(w, id);
       }
@@ -806,19 +806,19 @@ namespace JapaneseTool
           
           Dictionary<int, int> setOfEntryIDs=new Dictionary<int, int>();
           dict.LookupEntryIDsByKanjiOrReading(setOfEntryIDs, s);
-          Dictionary<int, int> setOfEntryIDs2=new Dictionary<int, int>();
-          dict.LookupEntryIDsByConjugatedKanjiOrReading(s, setOfEntryIDs2);
+          Dictionary<int, int> conjugatedSetOfEntryIDs=new Dictionary<int, int>();
+          dict.LookupEntryIDsByConjugatedKanjiOrReading(s, conjugatedSetOfEntryIDs);
           
           // Entries already shown under an earlier, closer reading are dropped, so each entry
           // appears only once.
           removeAlreadySeenEntries(setOfAlreadyShownEntries, setOfEntryIDs);
-          removeAlreadySeenEntries(setOfAlreadyShownEntries, setOfEntryIDs2);
+          removeAlreadySeenEntries(setOfAlreadyShownEntries, conjugatedSetOfEntryIDs);
           
-          if (setOfEntryIDs.Count > 0 || setOfEntryIDs2.Count > 0)
+          if (setOfEntryIDs.Count > 0 || conjugatedSetOfEntryIDs.Count > 0)
           {
             foreach (int key in setOfEntryIDs.Keys)
               group.entryIds.Add(key);
-            foreach (int key in setOfEntryIDs2.Keys)
+            foreach (int key in conjugatedSetOfEntryIDs.Keys)
               if (!setOfEntryIDs.ContainsKey(key))
                 group.entryIds.Add(key);
             entries.Add(group);
@@ -827,7 +827,7 @@ namespace JapaneseTool
           // Marked as seen only after the group is built; doing it before would remove this
           // group's own entries.
           addAlreadySeenEntries(setOfAlreadyShownEntries, setOfEntryIDs);
-          addAlreadySeenEntries(setOfAlreadyShownEntries, setOfEntryIDs2);
+          addAlreadySeenEntries(setOfAlreadyShownEntries, conjugatedSetOfEntryIDs);
           
           return editdistance > editdistancelimit;
         }
@@ -1057,24 +1057,24 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
     
     private void WriteIndexEntry(XmlWriter w, int entry_id, WritingFilter wfilter, ReadingFilter rfilter)
     {
-      string firstWriting=null;
-      string firstReading=null;
-      // Every writing that passes overwrites the previous one, so the last match is kept, not the
-      // first. If none passes, the value stays null and the link has no text.
+      string lastWriting=null;
+      string lastReading=null;
+      // Every writing that passes overwrites the previous one, so the last match is kept. If none
+      // passes, the value stays null and the link has no text.
       dict.WithWritingsOf(entry_id, null, delegate(string writing, int w_id) {
         if (wfilter == null || wfilter(writing))
-          firstWriting=writing;
+          lastWriting=writing;
         }
       );
-      WriteLookupByEntryID(w, entry_id, firstWriting);
+      WriteLookupByEntryID(w, entry_id, lastWriting);
       // As with writings, the last passing reading is kept.
       dict.WithReadingsOf(entry_id, null, delegate(string reading, int r_id) {
         if (rfilter == null || rfilter(reading))
-          firstReading=reading;
+          lastReading=reading;
         }
       );
       w.WriteString(" ");
-      w.WriteString(firstReading);
+      w.WriteString(lastReading);
     }
 
     public void CreateDetailedEntryDefinition(XmlWriter w, int entry_id)
@@ -1197,8 +1197,8 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
           w.WriteString(" ");
           }
         );
-        dict.WithReadingsOf(entry_id, null, delegate(string writing, int id) {
-          WriteLookupByEntryID(w, entry_id, writing);
+        dict.WithReadingsOf(entry_id, null, delegate(string reading, int id) {
+          WriteLookupByEntryID(w, entry_id, reading);
           w.WriteString(" ");
           }
         );
@@ -1236,7 +1236,7 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       w.WriteStartElement("b");
       dict.withByID<JDictionary.NameEntryWriting>(name_id, delegate(JDictionary.NameEntryWriting writing) {
         // Each character links to its kanji page when the kanji is known.
-        foreach (char c in writing.reading)
+        foreach (char c in writing.writing)
         {
           int? kid=dict.LookupKanjiIDByKanji(c);
           if (kid != null)
@@ -1443,13 +1443,13 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       if ((string)lookupLanguage.SelectedItem == "Chinese")
       {
         w.WriteElementString("p", "My Vocabulary:");
-        List<CDictionary.VocabEntry> ormap=cdict.readAll<CDictionary.VocabEntry>();
-        if (ormap.Count==0)
+        List<CDictionary.VocabEntry> vocabEntries=cdict.readAll<CDictionary.VocabEntry>();
+        if (vocabEntries.Count==0)
         {
           w.WriteElementString("p", "You have no vocab items. To add vocab items, lookup words and click the \"add to vocab\" link");
           return;
         }
-        foreach (CDictionary.VocabEntry entry in ormap)
+        foreach (CDictionary.VocabEntry entry in vocabEntries)
         {
         List<CDictionary.Words> words = cdict.readAllByID<CDictionary.Words>((int)entry.id);
         w.WriteElementString("p", null);
@@ -1470,18 +1470,18 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
       else
       {
         w.WriteElementString("p", "My Vocabulary:");
-        List<JDictionary.VocabEntry> ormap=dict.readAll<JDictionary.VocabEntry>();
-        if (ormap.Count==0)
+        List<JDictionary.VocabEntry> vocabEntries=dict.readAll<JDictionary.VocabEntry>();
+        if (vocabEntries.Count==0)
         {
           w.WriteElementString("p", "You have no vocab items. To add vocab items, lookup words and click the \"add to vocab\" link");
           return;
         }
         
         // Fewer than 5 entries get full definitions; 5 or more get one index line each.
-        if (ormap.Count < 5)
+        if (vocabEntries.Count < 5)
         {
           // show full details for small number of entries
-          foreach (JDictionary.VocabEntry entry in ormap)
+          foreach (JDictionary.VocabEntry entry in vocabEntries)
           {
             CreateDetailedEntryDefinition(w, (int)entry.id);
           }
@@ -1489,7 +1489,7 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
         else
         {
           // show index's of larger number of entries
-          foreach (JDictionary.VocabEntry entry in ormap)
+          foreach (JDictionary.VocabEntry entry in vocabEntries)
           {
             WriteIndexEntry(w, (int)entry.id, null, null);
             w.WriteElementString("br", null);
@@ -1541,11 +1541,11 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
     /// </summary>
     public void CVocabEntryAddRemove(int entry_id)
     {
-      List<CDictionary.VocabEntry> ormap=cdict.readAllByID<CDictionary.VocabEntry>(entry_id);
-      if (ormap.Count > 0)
+      List<CDictionary.VocabEntry> vocabEntries=cdict.readAllByID<CDictionary.VocabEntry>(entry_id);
+      if (vocabEntries.Count > 0)
       {
         // already in vocab - remove vocab entry
-        cdict.remove(ormap[0], false, false);
+        cdict.remove(vocabEntries[0], false, false);
       }
       else
       {
@@ -1563,11 +1563,11 @@ static private void addAlreadySeenEntries(Dictionary<int, int> setOfAlreadyShown
     /// </summary>
     public void VocabEntryAddRemove(int entry_id)
     {
-      List<JDictionary.VocabEntry> ormap=dict.readAllByID<JDictionary.VocabEntry>(entry_id);
-      if (ormap.Count > 0)
+      List<JDictionary.VocabEntry> vocabEntries=dict.readAllByID<JDictionary.VocabEntry>(entry_id);
+      if (vocabEntries.Count > 0)
       {
         // already in vocab - remove vocab entry
-        dict.remove(ormap[0], false, false);
+        dict.remove(vocabEntries[0], false, false);
       }
       else
       {
