@@ -191,8 +191,7 @@ namespace JapaneseTool
 			for (int i = 1; i < s.Length - 1; i++)
 				copy[i - 1] = s[i];
 			copy[pos - 1] = toChar;
-			String copyString = new String(copy);
-			EmitString(copyString);
+			EmitString(new String(copy));
 		}
 
 		/// <summary>
@@ -205,8 +204,7 @@ namespace JapaneseTool
 				copy[i - 1] = s[i];
 			for (int i = pos + 1; i < s.Length - 1; i++)
 				copy[i - 2] = s[i];
-			String copyString = new String(copy);
-			EmitString(copyString);
+			EmitString(new String(copy));
 		}
 
 		/// <summary>
@@ -221,8 +219,7 @@ namespace JapaneseTool
 			for (int i = pos + 1; i < s.Length - 1; i++)
 				copy[i - 2] = s[i];
 			copy[pos - 1] = swap;
-			String copyString = new String(copy);
-			EmitString(copyString);
+			EmitString(new String(copy));
 		}
 
 		/// <summary>
@@ -237,8 +234,7 @@ namespace JapaneseTool
 			for (int i = pos; i < s.Length - 1; i++)
 				copy[i] = s[i];
 			copy[pos - 1] = c;
-			String copyString = new String(copy);
-			EmitString(copyString);
+			EmitString(new String(copy));
 		}
 
 		/// <summary>
@@ -254,8 +250,7 @@ namespace JapaneseTool
 				copy[i] = s[i];
 			copy[pos - 1] = add;
 			copy[pos] = swap;
-			String copyString = new String(copy);
-			EmitString(copyString);
+			EmitString(new String(copy));
 		}
 
 		/// <summary>

@@ -16,12 +16,12 @@ namespace JapaneseTool {
 		/// means check; any other value means don't.
 		/// </summary>
 		public static bool ShouldAutocheck() {
-			int defaultCheckForUpdatesVal = (int)0;
+			int defaultCheckForUpdatesVal = 0;
 			int ans;
 			try {
 				ans = (int)Registry.GetValue(key, checkForUpdatesName, defaultCheckForUpdatesVal);
 			} catch (Exception) {
-				ans = 0;
+				ans = defaultCheckForUpdatesVal;
 			}
 			if(ans==0) {
 				NetPreferencesForm npf = new NetPreferencesForm();
@@ -33,7 +33,7 @@ namespace JapaneseTool {
 		}
 		
 		public static bool ShouldUploadWhenChecking() {
-			int defaultAnswer = (int)0;
+			int defaultAnswer = 0;
 			int ans = (int)(Registry.GetValue(key, uploadContributionsName, defaultAnswer) ?? defaultAnswer);
 			return (ans!=0);
 		}
